@@ -1,0 +1,28 @@
+using ADToBelterenSync.API.Configurations;
+using ADToBelterenSync.API.Logging;
+using ADToBelterenSync.API.Config;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace ADToBelterenSync.API
+{
+    public class Program
+    {
+        private static async Task Main()
+        {
+            var serviceProvider = ConfigureServices();
+            
+            var config = AppConfig.GetAppSettings();
+            
+            var appRun = serviceProvider.GetService<ProgramRunner>();
+            appRun!.SetConfig(config);
+            await appRun.Run(config.ReplayFileGenerationMode);
+        }
+
+        private static IServiceProvider ConfigureServices()
+        {
+            return ServiceCollectionExtensions.ConfigureServices()
+                .AddScoped<IProgramLogger, ProgramLogger>()
+                .BuildServiceProvider();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ADToBelterenSync.API.Services.Sync
+{
+    public class DirectorySyncJobDto
+    {
+        public Guid Id { get; set; }
+    }
+}

@@ -1,0 +1,20 @@
+using System.Reflection;
+
+using Microsoft.Extensions.DependencyInjection;
+
+namespace SingleTenancy.Authentication.ClientCredentials.DependencyInjection;
+
+internal static class ServiceCollectionExtensions
+{
+    internal static IServiceCollection RemoveTypedHttpClient<T>(this IServiceCollection services)
+    {
+        var registryType = AppDomain.CurrentDomain.GetAssemblies()
+            .SelectMany(a => a.GetTypes())
+            .SingleOrDefault(t => t.Name == "HttpClientMappingRegistry");
+
+        var registryInstance = services.SingleOrDefault(s => s.ServiceType == registryType)?.ImplementationInstance;
+
+        ((registryInstance?.GetType().GetProperty("TypedClientRegistrations")?.GetValue(registryInstance)) as IDictionary<Type, string>)?.Remove(typeof(T));
+        return services;
+    }
+}

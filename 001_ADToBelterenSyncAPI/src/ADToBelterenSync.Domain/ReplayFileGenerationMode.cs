@@ -1,0 +1,13 @@
+namespace ADToBelterenSync.Domain;
+
+public enum ReplayFileGenerationMode
+{
+    GenerateFileAlways,
+    GenerateFileOnly,
+    GenerateFileErrorOnly,
+    OnError = GenerateFileErrorOnly,
+    DynamicGeneration,
+    ReplayUnchanged,
+    ReplayIfChanged,
+    ReplayOnly
+}

@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace AppConfigGUI;
+
+public partial class App : Application
+{
+}

@@ -6,14 +6,11 @@ namespace ADToBelterenSync.Tests;
 
 public class SettingsTests : IDisposable
 {
-    private const string ExeConfigName = "ADToBelterenSync.exe.config";
-    private static readonly string ExeConfigPath = Path.Combine(Directory.GetCurrentDirectory(), "Config", ExeConfigName);
+    public SettingsTests() => File.Delete(Settings.ExeConfigPath);
 
-    public SettingsTests() => File.Delete(ExeConfigPath);
+    public void Dispose() => File.Delete(Settings.ExeConfigPath);
 
-    public void Dispose() => File.Delete(ExeConfigPath);
-
-    private static DynamicSettings Read() => new DynamicSettingsFactory(new ConfigurationFactory().Create(ExeConfigName), "BELTEREN").Create();
+    private static DynamicSettings Read() => Settings.Read();
 
     private static string[] Keys(DynamicSettings settings) => settings.Groups.Get().Select(g => g.Key).ToArray();
 
@@ -22,7 +19,7 @@ public class SettingsTests : IDisposable
     {
         var settings = Read();
 
-        Assert.True(File.Exists(ExeConfigPath));
+        Assert.True(File.Exists(Settings.ExeConfigPath));
         Assert.Equal("127.0.0.1:3389", settings.LdapConfig.LdapDomain);
         Assert.Equal("dc=belteren,dc=test", settings.LdapConfig.LdapLocalPath);
         Assert.Equal(ReplayFileGenerationMode.GenerateFileErrorOnly, settings.ReplayFileGenerationMode);
@@ -33,7 +30,7 @@ public class SettingsTests : IDisposable
     [Fact]
     public void UpdateAndSaveAreReadBackFromTheFile()
     {
-        var active = new ActiveSettings(new ConfigurationFactory().Create(ExeConfigName));
+        var active = new ActiveSettings(new ConfigurationFactory().Create(Settings.ExeConfigName));
         var window = Read();
         window.LdapPath.Set("LDAP://127.0.0.1:3389/ou=people,dc=belteren,dc=test");
         window.IgnoreLdapDepartment.Set(true);

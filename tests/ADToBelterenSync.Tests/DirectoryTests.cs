@@ -4,13 +4,13 @@ using AppConfigGUI.Configurations.LdapSettings;
 
 namespace ADToBelterenSync.Tests;
 
-[Collection("Directory")]
+[Collection("Stand-ins")]
 public class DirectoryTests
 {
-    private static string Describe(User u) =>
+    internal static string Describe(User u) =>
         $"{u.Username}|{u.FirstName}|{u.LastName}|{u.Email}|{u.Company}|" + string.Join(",", u.BelterenMemberships.Select(m => $"{m.Group}/{m.Department}"));
 
-    private static readonly string[] ActiveDirectoryUsers =
+    internal static readonly string[] ActiveDirectoryUsers =
     [
         "asmith|Anna|van Smith|asmith@belteren.test|Belteren BV|SALES/Finance,SUPPORT/Helpdesk",
         "bjones|Bob|Jones|bjones@belteren.test||SUPPORT/Helpdesk",

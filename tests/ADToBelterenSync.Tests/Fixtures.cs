@@ -1,5 +1,9 @@
 using System.Diagnostics;
+using System.Net.Http.Json;
+using System.Text.Json;
+using ADToBelterenSync.API.Config;
 using ADToBelterenSync.API.Configurations;
+using Microsoft.Extensions.Configuration;
 
 namespace ADToBelterenSync.Tests;
 
@@ -34,13 +38,82 @@ internal static class Settings
     }
 }
 
-/// <summary>The stand-in directory (stubs/ldap) with fresh seed data, for the tests of one collection.</summary>
-public sealed class DirectoryFixture : IDisposable
+/// <summary>
+/// The stand-ins for one collection of tests: the directory (stubs/ldap) with fresh seed data and the
+/// platform (stubs/Platform) on the addresses the shipped settings name.
+/// </summary>
+public sealed class StandInsFixture : IDisposable
 {
-    public DirectoryFixture() => Repository.Run("bash", "stubs/ldap/ldap.sh start");
+    private const string PlatformUrl = "http://127.0.0.1:5080";
+    private readonly Process _platform;
+    private readonly HttpClient _client = new() { BaseAddress = new Uri(PlatformUrl) };
 
-    public void Dispose() => Repository.Run("bash", "stubs/ldap/ldap.sh stop");
+    public StandInsFixture()
+    {
+        Repository.Run("bash", "stubs/ldap/ldap.sh start");
+        var platformDll = Directory.GetFiles(Path.Combine(Repository.Root, "stubs/Platform/bin"), "Platform.dll", SearchOption.AllDirectories)
+            .OrderByDescending(File.GetLastWriteTimeUtc).First();
+        _platform = Process.Start(new ProcessStartInfo("dotnet", platformDll) { WorkingDirectory = Path.GetDirectoryName(platformDll) })!;
+        for (var attempt = 0; attempt < 100 && !Responds(); attempt++) Thread.Sleep(100);
+    }
+
+    private bool Responds()
+    {
+        try
+        {
+            return _client.GetAsync("/authority/belteren-tenant/.well-known/openid-configuration").Result.IsSuccessStatusCode;
+        }
+        catch (AggregateException)
+        {
+            return false;
+        }
+    }
+
+    /// <summary>A DirectorySync resource of the stand-in, asked with the token, else with one of the shipped client.</summary>
+    public async Task<T> GetFromDirectorySync<T>(string path, string? accessToken = null)
+    {
+        var request = new HttpRequestMessage(HttpMethod.Get, "/directorysync/" + path);
+        request.Headers.Authorization = new("Bearer", accessToken ?? await AccessToken());
+        return (await (await _client.SendAsync(request)).EnsureSuccessStatusCode().Content.ReadFromJsonAsync<T>(new JsonSerializerOptions(JsonSerializerDefaults.Web)))!;
+    }
+
+    private async Task<string> AccessToken()
+    {
+        var token = await _client.PostAsync("/authority/belteren-tenant/token", new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["grant_type"] = "client_credentials", ["client_id"] = "adtobelterensync", ["client_secret"] = "local-secret", ["scope"] = "directorysync",
+        }));
+        return (await token.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("access_token").GetString()!;
+    }
+
+    public void Dispose()
+    {
+        _platform.Kill();
+        _platform.WaitForExit();
+        Repository.Run("bash", "stubs/ldap/ldap.sh stop");
+    }
 }
 
-[CollectionDefinition("Directory")]
-public class DirectoryCollection : ICollectionFixture<DirectoryFixture>;
+[CollectionDefinition("Stand-ins")]
+public class StandInsCollection : ICollectionFixture<StandInsFixture>;
+
+/// <summary>A Config/*.local.json file that overrides the shipped settings while it exists.</summary>
+public sealed class LocalSettings : IDisposable
+{
+    private readonly string _path;
+
+    public LocalSettings(string fileName, string json)
+    {
+        _path = Path.Combine(Directory.GetCurrentDirectory(), "Config", fileName);
+        File.WriteAllText(_path, json);
+        Reload();
+    }
+
+    private static void Reload() => ((IConfigurationRoot)Configuration.GetConfiguration()).Reload();
+
+    public void Dispose()
+    {
+        File.Delete(_path);
+        Reload();
+    }
+}

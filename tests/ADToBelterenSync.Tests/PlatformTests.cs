@@ -59,6 +59,18 @@ public class PlatformTests(StandInsFixture platform)
     }
 
     [Fact]
+    public async Task ADirectoryFailureIsLoggedAndTheRunFails()
+    {
+        var settings = Settings.Shipped();
+        settings.LdapPath.Set("LDAP://127.0.0.1:3390/dc=belteren,dc=test");
+
+        var (result, runner) = await Run(WindowServices(), settings);
+
+        Assert.Equal(1, result);
+        Assert.Contains(runner.GetProgramLogger().Flush(), line => line.EndsWith("Error Unexpected error: The LDAP server is unavailable."));
+    }
+
+    [Fact]
     public async Task GenerateFileOnlyWritesTheReplayFileAndSendsNothing()
     {
         var jobIds = await JobIds();

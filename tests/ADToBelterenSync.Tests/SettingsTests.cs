@@ -10,14 +10,12 @@ public class SettingsTests : IDisposable
 
     public void Dispose() => File.Delete(Settings.ExeConfigPath);
 
-    private static DynamicSettings Read() => Settings.Read();
-
     private static string[] Keys(DynamicSettings settings) => settings.Groups.Get().Select(g => g.Key).ToArray();
 
     [Fact]
     public void TheShippedAppConfigIsCopiedAndRead()
     {
-        var settings = Read();
+        var settings = Settings.Read();
 
         Assert.True(File.Exists(Settings.ExeConfigPath));
         Assert.Equal("127.0.0.1:3389", settings.LdapConfig.LdapDomain);
@@ -31,7 +29,7 @@ public class SettingsTests : IDisposable
     public void UpdateAndSaveAreReadBackFromTheFile()
     {
         var active = new ActiveSettings(new ConfigurationFactory().Create(Settings.ExeConfigName));
-        var window = Read();
+        var window = Settings.Read();
         window.LdapPath.Set("LDAP://127.0.0.1:3389/ou=people,dc=belteren,dc=test");
         window.IgnoreLdapDepartment.Set(true);
         window.AddGroup("Developers", "DEV;R&D \"lab\"");
@@ -40,7 +38,7 @@ public class SettingsTests : IDisposable
         active.Update(window);
         active.Save();
 
-        var saved = Read();
+        var saved = Settings.Read();
         Assert.Equal("ou=people,dc=belteren,dc=test", saved.LdapConfig.LdapLocalPath);
         Assert.True(saved.IgnoreLdapDepartment.Get());
         Assert.Equal(ReplayFileGenerationMode.GenerateFileOnly, saved.ReplayFileGenerationMode);
@@ -51,7 +49,7 @@ public class SettingsTests : IDisposable
     [Fact]
     public void GroupListOperations()
     {
-        var settings = Read();
+        var settings = Settings.Read();
 
         Assert.False(settings.AddGroup("Developers", "DEV"));
         Assert.True(settings.AddGroup("Sales", "OTHER"));

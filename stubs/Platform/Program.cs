@@ -5,13 +5,40 @@
 // (b) Belteren: the group list and the membership validation against its department list;
 // (c) DirectorySync: keeps each synchronisation it receives under a new job id.
 // Both APIs answer 401 to a request without an unexpired token issued here for their scope.
+// The https address in "Urls" is the authority's mutual-TLS listener (the discovery document's
+// mtls_endpoint_aliases): it requires a client certificate, and its token endpoint authenticates the client by
+// that certificate's subject. Its server certificate is made at start for the listener's IP address, and the
+// stand-in trusts it for the current user while it runs: it is added to the CurrentUser Root store at start
+// (after removing any earlier one of its own) and removed when the app stops.
 using System.Collections.Concurrent;
 using System.IdentityModel.Tokens.Jwt;
+using System.Net;
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text.Json;
+using Microsoft.AspNetCore.Server.Kestrel.Https;
 
 var builder = WebApplication.CreateBuilder(args);
+var mtlsUrl = builder.Configuration["Urls"]!.Split(';').Single(url => url.StartsWith("https://"));
+const string serverSubject = "CN=ADToBelterenSync platform stand-in";
+using var serverKey = RSA.Create(2048);
+var serverRequest = new CertificateRequest(serverSubject, serverKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+var alternativeNames = new SubjectAlternativeNameBuilder();
+alternativeNames.AddIpAddress(IPAddress.Parse(new Uri(mtlsUrl).Host));
+serverRequest.CertificateExtensions.Add(alternativeNames.Build());
+var serverCertificate = serverRequest.CreateSelfSigned(DateTimeOffset.UtcNow.AddMinutes(-1), DateTimeOffset.UtcNow.AddDays(1));
+using var trustedRoots = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+trustedRoots.Open(OpenFlags.ReadWrite);
+trustedRoots.RemoveRange(trustedRoots.Certificates.Find(X509FindType.FindBySubjectDistinguishedName, serverSubject, false));
+trustedRoots.Add(serverCertificate);
+builder.WebHost.ConfigureKestrel(kestrel => kestrel.ConfigureHttpsDefaults(https =>
+{
+    https.ServerCertificate = serverCertificate;
+    https.ClientCertificateMode = ClientCertificateMode.RequireCertificate;
+    https.AllowAnyClientCertificate();
+}));
 var app = builder.Build();
+app.Lifetime.ApplicationStopped.Register(() => trustedRoots.Remove(serverCertificate));
 var data = JsonSerializer.Deserialize<PlatformData>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "platform.json")))!;
 var tokens = new ConcurrentDictionary<string, (string Scope, DateTime Expires)>();
 var synchronizations = new ConcurrentDictionary<Guid, JsonElement>();
@@ -36,7 +63,8 @@ app.MapGet("/authority/{tenantId}/.well-known/openid-configuration", (string ten
         ["jwks_uri"] = $"{Authority(request)}/keys",
         ["token_endpoint"] = $"{Authority(request)}/token",
         ["grant_types_supported"] = new[] { "client_credentials" },
-        ["token_endpoint_auth_methods_supported"] = new[] { "client_secret_post", "private_key_jwt" },
+        ["token_endpoint_auth_methods_supported"] = new[] { "client_secret_post", "private_key_jwt", "tls_client_auth" },
+        ["mtls_endpoint_aliases"] = new { token_endpoint = $"{mtlsUrl}/authority/{data.TenantId}/token" },
     }));
 
 app.MapGet("/authority/{tenantId}/keys", () => Results.Json(new { keys = Array.Empty<object>() }));
@@ -47,7 +75,11 @@ app.MapPost("/authority/{tenantId}/token", async (string tenantId, HttpRequest r
     var clientId = form["client_id"].ToString();
     var client = data.Clients.FirstOrDefault(c => c.ClientId == clientId);
     bool authenticated;
-    if (form.ContainsKey("client_assertion"))
+    if (request.HttpContext.Connection.ClientCertificate is { } certificate)
+    {
+        authenticated = client != null && certificate.Subject == client.CertificateSubject;
+    }
+    else if (form.ContainsKey("client_assertion"))
     {
         var assertion = new JwtSecurityTokenHandler().ReadJwtToken(form["client_assertion"].ToString());
         authenticated = form["client_assertion_type"] == "urn:ietf:params:oauth:client-assertion-type:jwt-bearer"
@@ -105,7 +137,7 @@ app.MapGet("/directorysync/synchronizations/{id:guid}", (Guid id, HttpRequest re
 
 app.Run();
 
-internal record PlatformClient(string ClientId, string ClientSecret);
+internal record PlatformClient(string ClientId, string ClientSecret, string? CertificateSubject);
 
 internal record PlatformGroup(string Id, string Name);
 

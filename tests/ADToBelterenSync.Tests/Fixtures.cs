@@ -88,7 +88,7 @@ public sealed class StandInsFixture : IDisposable
 
     public void Dispose()
     {
-        _platform.Kill();
+        Repository.Run("kill", _platform.Id.ToString()); // stops it as Ctrl+C would, so it removes its trusted certificate
         _platform.WaitForExit();
         Repository.Run("bash", "stubs/ldap/ldap.sh stop");
     }

@@ -116,11 +116,11 @@ public class PlatformTests(StandInsFixture platform)
             })
             .Services.BuildServiceProvider().GetRequiredService<ISingleTenancyTokenRequestClient>();
 
-    private static X509Certificate2 SelfMadeCertificate()
+    private static X509Certificate2 SelfMadeCertificate(string subject = "CN=adtobelterensync")
     {
         using var key = RSA.Create(2048);
         var now = DateTimeOffset.UtcNow;
-        return new CertificateRequest("CN=adtobelterensync", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(now.AddMinutes(-1), now.AddDays(1));
+        return new CertificateRequest(subject, key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(now.AddMinutes(-1), now.AddDays(1));
     }
 
     [Fact]
@@ -132,13 +132,14 @@ public class PlatformTests(StandInsFixture platform)
     }
 
     [Fact]
-    public async Task MutualTlsNeedsTheDiscoverysMtlsAliases()
+    public async Task MutualTlsGetsATokenOnlyForTheRegisteredCertificateSubject()
     {
-        var tokenClient = TokenClient(options => options.MutualTlsCertificate = SelfMadeCertificate());
+        var accessToken = await TokenClient(options => options.MutualTlsCertificate = SelfMadeCertificate()).GetAccessTokenAsync("directorysync", default);
+        var otherSubject = TokenClient(options => options.MutualTlsCertificate = SelfMadeCertificate("CN=someone-else"));
 
-        var exception = await Assert.ThrowsAsync<NotSupportedException>(() => tokenClient.GetAccessTokenAsync("directorysync", default));
-
-        Assert.Equal("No token endpoint in mtls aliases found", exception.Message);
+        Assert.NotNull(await platform.GetFromDirectorySync<List<Guid>>("synchronizations", accessToken));
+        var exception = await Assert.ThrowsAsync<TokenRenewalFailedException>(() => otherSubject.GetAccessTokenAsync("directorysync", default));
+        Assert.Equal("invalid_client, Unknown client or wrong credentials", exception.Message);
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using ADToBelterenSync.API;
@@ -93,6 +94,20 @@ public class PlatformTests(StandInsFixture platform)
         Assert.Equal(1, result);
         Assert.Contains(runner.GetProgramLogger().Flush(), line => line.EndsWith("Error Response status code does not indicate success: 400 (Bad Request)."));
         Assert.Equal(4, ReadNewReplayFile(files).Users.Count);
+    }
+
+    [Fact]
+    public async Task TheProgramExitsWithFailureWhenTheExportIsRefused()
+    {
+        using var unknownCompany = new LocalSettings("appsettings.local.json", """{ "CompanyCode": "UNKNOWN" }""");
+        var files = ReplayFiles();
+
+        using var program = Process.Start(new ProcessStartInfo("dotnet", "ADToBelterenSync.dll") { RedirectStandardOutput = true })!;
+        await program.StandardOutput.ReadToEndAsync();
+        await program.WaitForExitAsync();
+
+        Assert.Equal(1, program.ExitCode);
+        ReadNewReplayFile(files);
     }
 
     [Fact]

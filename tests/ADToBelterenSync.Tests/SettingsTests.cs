@@ -43,7 +43,7 @@ public class SettingsTests : IDisposable
         Assert.True(saved.IgnoreLdapDepartment.Get());
         Assert.Equal(ReplayFileGenerationMode.GenerateFileOnly, saved.ReplayFileGenerationMode);
         Assert.Equal(["Sales", "Support", "Developers"], Keys(saved));
-        Assert.Equal("DEV;R&D 'lab'", saved.GetGroup("Developers").Value);
+        Assert.Equal("DEV;R&D \"lab\"", saved.GetGroup("Developers").Value);
     }
 
     [Fact]

@@ -7,7 +7,7 @@ namespace ADToBelterenSync.API
 {
     public class Program
     {
-        private static async Task Main()
+        private static async Task<int> Main()
         {
             var serviceProvider = ConfigureServices();
             
@@ -15,7 +15,7 @@ namespace ADToBelterenSync.API
             
             var appRun = serviceProvider.GetService<ProgramRunner>();
             appRun!.SetConfig(config);
-            await appRun.Run(config.ReplayFileGenerationMode);
+            return await appRun.Run(config.ReplayFileGenerationMode);
         }
 
         private static IServiceProvider ConfigureServices()

@@ -49,7 +49,7 @@ namespace ADToBelterenSync.API.Configurations
             configSection.SectionInformation.SetRawXml(rawXml);
         }
 
-        private static string GetEncoded(string value) => value.Replace("\"", "'").Replace("&", "&amp;");
+        private static string GetEncoded(string value) => System.Security.SecurityElement.Escape(value);
 
         public static IList<KeyValuePair<string, string>> GetKeyValuePairSection(this Configuration configuration, string sectionName)
         {

@@ -9,7 +9,7 @@ namespace ADToBelterenSync.API.Configurations
         public override object Create(object parent, object configContext, XmlNode section)
         {
             Dictionary<string, string> dictionary = new Dictionary<string, string>();
-            foreach (XmlElement childNode in section.ChildNodes)
+            foreach (XmlElement childNode in section.ChildNodes.OfType<XmlElement>())
             {
                 var key = childNode.GetAttribute("key");
                 if (!string.IsNullOrEmpty(key))

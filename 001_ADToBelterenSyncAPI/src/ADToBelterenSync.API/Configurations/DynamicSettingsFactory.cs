@@ -21,7 +21,7 @@ namespace ADToBelterenSync.API.Configurations
             {
                 ClientKey = new SuperProperty<string>
                 {
-                    Get = () => _companyCode,
+                    Get = () => GetSetting("CompanyCode") ?? _companyCode,
                     Set = value => SetSetting("CompanyCode", value)
                 },
                 LdapPath = new SuperProperty<string>

@@ -74,10 +74,12 @@ namespace ADToBelterenSync.API.Logging
             if (string.IsNullOrWhiteSpace(level)) return LogLevel.None;
             return level.Trim().ToLowerInvariant() switch
             {
+                "trace" => LogLevel.Trace,
                 "debug" => LogLevel.Debug,
                 "information" or "info" => LogLevel.Information,
                 "warning" or "warn" => LogLevel.Warning,
                 "error" => LogLevel.Error,
+                "critical" => LogLevel.Critical,
                 "none" => LogLevel.None,
                 _ => LogLevel.None
             };

@@ -142,8 +142,6 @@ public class UserPrincipal(PrincipalContext context) : Principal(context)
 
     public string? Surname => Attribute("sn");
 
-    public string? MiddleName => Attribute("middleName");
-
     public string? EmailAddress => Attribute("mail");
 }
 

@@ -23,6 +23,7 @@ public class DirectoryEntry : IDisposable
     private readonly AuthenticationTypes _authenticationTypes;
     private LdapConnection? _connection;
     private PropertyCollection? _properties;
+    private bool _disposed;
 
     public DirectoryEntry(string path, string user, string password, AuthenticationTypes authenticationTypes)
     {
@@ -55,6 +56,7 @@ public class DirectoryEntry : IDisposable
     {
         get
         {
+            ObjectDisposedException.ThrowIf(_disposed, this);
             if (_connection != null) return _connection;
             var hostAndPort = Server.Split(':');
             var identifier = new LdapDirectoryIdentifier(hostAndPort[0], hostAndPort.Length > 1 ? int.Parse(hostAndPort[1]) : 389);
@@ -102,6 +104,7 @@ public class DirectoryEntry : IDisposable
     {
         _connection?.Dispose();
         _connection = null;
+        _disposed = true;
     }
 }
 

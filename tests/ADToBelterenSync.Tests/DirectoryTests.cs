@@ -13,7 +13,7 @@ public class DirectoryTests
     internal static readonly string[] ActiveDirectoryUsers =
     [
         "asmith|Anna|van Smith|asmith@belteren.test|Belteren BV|SALES/Finance,SUPPORT/Helpdesk",
-        "bjones|Bob|Jones|bjones@belteren.test||SUPPORT/Helpdesk",
+        "bjones|Bob|Jones|bjones@belteren.test||SALES/General,SUPPORT/Helpdesk",
         "ckim|Chris|Kim|ckim@belteren.test|Belteren Labs|SALES/IT,SUPPORT/Helpdesk",
         "jdoe|John|Doe|jdoe@belteren.test|Belteren BV|SALES/Verkoop",
     ];
@@ -47,7 +47,21 @@ public class DirectoryTests
     [Fact]
     public void GroupNamesAreSorted()
     {
-        Assert.Equal(["Developers", "Sales", "Support"], new AdFacade(Settings.Shipped()).GetGroupNames());
+        Assert.Equal(["Developers", "Sales", "Sales (EU)", "Support"], new AdFacade(Settings.Shipped()).GetGroupNames());
+    }
+
+    [Theory]
+    [InlineData("adLDAP")]
+    [InlineData("openLDAP")]
+    public void AQueryStoreStillSearchesAfterItsConnectionTest(string ldapQueryType)
+    {
+        var settings = Settings.Shipped();
+        settings.UseLdapQuery.Set(true);
+        settings.LdapQueryType.Set(ldapQueryType);
+        var ldapUserDb = ServiceFactory.GetLdapUserDb(settings.LdapTypeConfig, settings.LdapConfig);
+
+        Assert.True(ldapUserDb.TestConnection());
+        Assert.Equal(4, ldapUserDb.GetGroupNames(500).Count);
     }
 
     [Fact]

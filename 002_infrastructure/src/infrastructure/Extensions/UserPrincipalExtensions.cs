@@ -24,6 +24,7 @@ public static class UserPrincipalExtensions
         if (string.IsNullOrEmpty(config.PreLastNameProperty))
             return lastName;
 
-        return !string.IsNullOrEmpty(userPrincipal.MiddleName) ? userPrincipal.MiddleName + " " + lastName : lastName;
+        var middleName = userPrincipal.GetProperty(config.PreLastNameProperty);
+        return !string.IsNullOrEmpty(middleName) ? middleName + " " + lastName : lastName;
     }
 }

@@ -58,7 +58,7 @@ public class AdLdapQueryUserDb : ILdapUserDb
 
     private IEnumerable<AdGroup> GetSubGroups(int ldapPageSize, string path)
     {
-        var filter = $"(&({_config.GroupObjectClass})(memberof={path}))";
+        var filter = $"(&({_config.GroupObjectClass})(memberof={EscapeFilterValue(path)}))";
         using var directorySearcher = new DirectorySearcher(_directoryEntry, filter);
         var subGroups = directorySearcher.SafeFindAll(ldapPageSize).Select(searchResult => searchResult.GetDirectoryEntry()).Select(directoryEntry => directoryEntry.ToAdGroup(_config));
         return subGroups;
@@ -66,7 +66,7 @@ public class AdLdapQueryUserDb : ILdapUserDb
 
     private List<AdUser> GetAdUsers(int ldapPageSize, string path)
     {
-        string filter = $"(&({_config.UserObjectClass})(memberof={path}))";
+        string filter = $"(&({_config.UserObjectClass})(memberof={EscapeFilterValue(path)}))";
         using var directorySearcher = new DirectorySearcher(_directoryEntry, filter);
         var users = directorySearcher.SafeFindAll(ldapPageSize).Select(searchResult => searchResult.GetDirectoryEntry()).Select(directoryEntry => directoryEntry.ToAdUser(_config)).ToList();
         return users;
@@ -75,17 +75,14 @@ public class AdLdapQueryUserDb : ILdapUserDb
     public bool TestConnection()
     {
         bool result = false;
-        using (var directoryEntry = _directoryEntry)
+        try
         {
-            try
-            {
-                _ = directoryEntry.NativeObject;
-                result = true;
-            }
-            catch (DirectoryServicesCOMException e)
-            {
-                throw new ArgumentException("Unauthorized: " + e.Message);
-            }
+            _ = _directoryEntry.NativeObject;
+            result = true;
+        }
+        catch (DirectoryServicesCOMException e)
+        {
+            throw new ArgumentException("Unauthorized: " + e.Message);
         }
         return result;
     }

@@ -46,7 +46,7 @@ public class LdapPrincipalUserDb : ILdapUserDb
     public List<AdUser> GetUsersFromGroup(string groupName, int ldapPageSize)
     {
         List<AdUser> users = new();
-        PrincipalContext principalContext = new PrincipalContext(ContextType.Domain, _config.LdapDomain);
+        PrincipalContext principalContext = new PrincipalContext(ContextType.Domain, _config.LdapDomain, _config.LdapUser, _config.LdapPassword);
         PrincipalSearcher groupSearcher = new PrincipalSearcher();
         GroupPrincipal queryFilter = new GroupPrincipal(principalContext, groupName);
         groupSearcher.QueryFilter = queryFilter;

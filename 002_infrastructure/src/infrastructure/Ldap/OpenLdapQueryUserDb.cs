@@ -41,17 +41,14 @@ public class OpenLdapQueryUserDb : ILdapUserDb
     public bool TestConnection()
     {
         bool result = false;
-        using (var directoryEntry = _directoryEntry)
+        try
         {
-            try
-            {
-                _ = directoryEntry.NativeObject;
-                result = true;
-            }
-            catch (DirectoryServicesCOMException e)
-            {
-                throw new ArgumentException("Unauthorized: " + e.Message);
-            }
+            _ = _directoryEntry.NativeObject;
+            result = true;
+        }
+        catch (DirectoryServicesCOMException e)
+        {
+            throw new ArgumentException("Unauthorized: " + e.Message);
         }
         return result;
     }

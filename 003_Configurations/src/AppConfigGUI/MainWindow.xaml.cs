@@ -212,7 +212,7 @@ public partial class MainWindow : Window, IObserver
         Mouse.OverrideCursor = null;
     }
 
-    private void ButtonReloadBelterenGroupsClick(object sender, RoutedEventArgs e)
+    private async void ButtonReloadBelterenGroupsClick(object sender, RoutedEventArgs e)
     {
         Mouse.OverrideCursor = Cursors.Wait;
         var reloadSuccessful = false;
@@ -220,9 +220,16 @@ public partial class MainWindow : Window, IObserver
         BtnReloadBelterenGroups.IsEnabled = false;
         LblReloadBelterenGroupsOk.Content = "Reloading Belteren groups... This might take a while if you have many groups.";
 
-        Dispatcher?.Invoke(async () =>
+        await Dispatcher.Invoke(async () =>
         {
-            reloadSuccessful = await FillBelterenGroups();
+            try
+            {
+                reloadSuccessful = await FillBelterenGroups();
+            }
+            catch (Exception exception)
+            {
+                LblReloadBelterenGroupsOk.ToolTip = ExceptionMessageFormatter.GetMessage(exception);
+            }
             LblReloadBelterenGroupsOk.Content = reloadSuccessful
                 ? "Groups reloaded at " + ProgramListLogger.FormattedTimestamp()
                 : "Reload failed";
@@ -442,12 +449,12 @@ public partial class MainWindow : Window, IObserver
         _dynamicSettings.Update(_activeSettings.DynamicSettings);
     }
 
-    private void ButtonExecuteClick(object sender, RoutedEventArgs e)
+    private async void ButtonExecuteClick(object sender, RoutedEventArgs e)
     {
         BtnRun.IsEnabled = false;
         LblRunning.Content = "Running...";
 
-        Dispatcher?.Invoke(async () =>
+        await Dispatcher.Invoke(async () =>
         {
             try
             {
@@ -458,6 +465,7 @@ public partial class MainWindow : Window, IObserver
                 var exceptionMessage = "Configuration error \n\n"
                                       + ExceptionMessageFormatter.GetMessage(exception) + "\n\n";
                 TxtLogResult.Text += exceptionMessage;
+                Mouse.OverrideCursor = null;
             }
         }, System.Windows.Threading.DispatcherPriority.Render);
 

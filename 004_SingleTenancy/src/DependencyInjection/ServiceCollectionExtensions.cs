@@ -9,7 +9,17 @@ internal static class ServiceCollectionExtensions
     internal static IServiceCollection RemoveTypedHttpClient<T>(this IServiceCollection services)
     {
         var registryType = AppDomain.CurrentDomain.GetAssemblies()
-            .SelectMany(a => a.GetTypes())
+            .SelectMany(a =>
+            {
+                try
+                {
+                    return a.GetTypes();
+                }
+                catch (ReflectionTypeLoadException e)
+                {
+                    return e.Types.OfType<Type>().ToArray();
+                }
+            })
             .SingleOrDefault(t => t.Name == "HttpClientMappingRegistry");
 
         var registryInstance = services.SingleOrDefault(s => s.ServiceType == registryType)?.ImplementationInstance;

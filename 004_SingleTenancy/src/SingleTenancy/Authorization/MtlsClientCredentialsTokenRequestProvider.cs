@@ -24,7 +24,12 @@ internal class MtlsClientCredentialsTokenRequestProvider : IClientCredentialsTok
     public async Task<ClientCredentialsTokenRequest> Provide(string scope)
     {
         DiscoveryDocumentResponse discoveryDocumentResponse = await (_singleTenancyDiscoveryCaches.FirstOrDefault(s => s.Authority == Authority)?.GetDiscoveryCache()).GetAsync();
-        string? tokenEndpoint = discoveryDocumentResponse.MtlsEndpointAliases.TokenEndpoint;
+        if (discoveryDocumentResponse.IsError)
+        {
+            throw new InvalidOperationException(discoveryDocumentResponse.Error);
+        }
+
+        string? tokenEndpoint = discoveryDocumentResponse.MtlsEndpointAliases?.TokenEndpoint;
         if (tokenEndpoint.IsMissing())
         {
             throw new NotSupportedException("No token endpoint in mtls aliases found");

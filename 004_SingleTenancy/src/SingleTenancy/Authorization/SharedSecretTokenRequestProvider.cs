@@ -25,9 +25,15 @@ internal class SharedSecretTokenRequestProvider : IClientCredentialsTokenRequest
     public async Task<ClientCredentialsTokenRequest> Provide(string scope)
     {
         IDiscoveryCache discoveryCache = _singleTenancyDiscoveryCaches.FirstOrDefault(s => s.Authority == Authority).GetDiscoveryCache();
+        DiscoveryDocumentResponse discoveryDocumentResponse = await discoveryCache.GetAsync();
+        if (discoveryDocumentResponse.IsError)
+        {
+            throw new InvalidOperationException(discoveryDocumentResponse.Error);
+        }
+
         return new ClientCredentialsTokenRequest
         {
-            Address = (await discoveryCache.GetAsync()).TokenEndpoint,
+            Address = discoveryDocumentResponse.TokenEndpoint,
             ClientId = ClientId,
             ClientSecret = _clientSecret,
             Scope = scope,

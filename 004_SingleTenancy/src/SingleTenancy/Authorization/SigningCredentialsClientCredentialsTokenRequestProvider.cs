@@ -30,7 +30,13 @@ internal class SigningCredentialsClientCredentialsTokenRequestProvider : IClient
 
     public async Task<ClientCredentialsTokenRequest> Provide(string scope)
     {
-        string tokenEndpoint = (await (_singleTenancyDiscoveryCaches.FirstOrDefault(s => s.Authority == Authority)?.GetDiscoveryCache()).GetAsync()).TokenEndpoint;
+        DiscoveryDocumentResponse discoveryDocumentResponse = await (_singleTenancyDiscoveryCaches.FirstOrDefault(s => s.Authority == Authority)?.GetDiscoveryCache()).GetAsync();
+        if (discoveryDocumentResponse.IsError)
+        {
+            throw new InvalidOperationException(discoveryDocumentResponse.Error);
+        }
+
+        string tokenEndpoint = discoveryDocumentResponse.TokenEndpoint;
         string token = CreateToken(ClientId, tokenEndpoint);
 
         return new ClientCredentialsTokenRequest

@@ -123,18 +123,18 @@ public partial class MainWindow : Window, IObserver
 
     private void SetSelectedGroups(IEnumerable<KeyValuePair<string, string>> keyValuePairs)
     {
-        var keyValuePairList = new List<string>();
+        var groupsFromAd = new List<string>();
         var groups = new List<string>();
         var departments = new List<string>();
         foreach (var pair in keyValuePairs)
         {
-            keyValuePairList.Add(pair.Key);
+            groupsFromAd.Add(pair.Key);
             var groupMapping = new GroupMapping(pair.Value);
             groups.Add(groupMapping.Group);
             departments.Add(groupMapping.Department);
         }
 
-        LstAdGroups.ItemsSource = keyValuePairList;
+        LstAdGroups.ItemsSource = groupsFromAd;
         LstBelterenGroups.ItemsSource = groups;
         LstBelterenGroupDepartments.ItemsSource = departments;
     }

@@ -12,8 +12,8 @@ public class ServiceFactory
         LdapConfig ldapConfig,
         LdapTypeConfig ldapTypeConfig)
     {
-        ILdapUserDb ldapPrincipalUserDb = GetLdapUserDb(ldapTypeConfig, ldapConfig);
-        return new(new LdapUserService(applicationConfig, ldapPrincipalUserDb));
+        ILdapUserDb ldapUserDb = GetLdapUserDb(ldapTypeConfig, ldapConfig);
+        return new(new LdapUserService(applicationConfig, ldapUserDb));
     }
 
     public static ILdapUserDb GetLdapUserDb(
@@ -34,8 +34,8 @@ public class ServiceFactory
 
     public static LdapUserService GetLdapUserService(
         ApplicationConfig applicationConfig,
-        ILdapUserDb ldapPrincipalUserDb)
+        ILdapUserDb ldapUserDb)
     {
-        return new(applicationConfig, ldapPrincipalUserDb);
+        return new(applicationConfig, ldapUserDb);
     }
 }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using ADToBelterenSync.API.Config;
 using ADToBelterenSync.API.Configurations;
-using ADToBelterenSync.API.Logging;
 using ADToBelterenSync.API.Services;
 using ADToBelterenSync.API.Services.Ldap;
 using ADToBelterenSync.Domain.Entities.Ldap;
@@ -17,8 +16,8 @@ namespace AppConfigGUI.Configurations.LdapSettings
         public AdFacade(DynamicSettings dynamicSettings)
         {
             _dynamicSettings = dynamicSettings;
-            var companyCode = Configuration.GetConfiguration().GetSection("LdapPageSize").Value;
-            _ldapPageSize = int.Parse(companyCode);
+            var pageSize = Configuration.GetConfiguration().GetSection("LdapPageSize").Value;
+            _ldapPageSize = int.Parse(pageSize);
         }
 
         public void ValidateConnection()
@@ -35,8 +34,7 @@ namespace AppConfigGUI.Configurations.LdapSettings
 
         public List<AdUser> GetAdUsers()
         {
-            var ldapUserService = GetLdapUserService();
-            return ldapUserService.GetAdUsers((IProgramRunLogger?)null);
+            return GetLdapUserService().GetAdUsers();
         }
 
         private LdapUserService GetLdapUserService()

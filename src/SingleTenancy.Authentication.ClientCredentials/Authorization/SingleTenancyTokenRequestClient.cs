@@ -79,14 +79,14 @@ internal class SingleTenancyTokenRequestClient : ISingleTenancyTokenRequestClien
                     return new AccessTokenRenewalResult(token);
                 }
 
-                TokenResponse tokenRequest = await GetInternalTokenAsync(authority, clientId, scope, cancellationToken).ConfigureAwait(false);
-                if (!tokenRequest.IsError)
+                TokenResponse tokenResponse = await GetInternalTokenAsync(authority, clientId, scope, cancellationToken).ConfigureAwait(false);
+                if (!tokenResponse.IsError)
                 {
-                    _cache.Set(tokenKey, tokenRequest.AccessToken, tokenRequest.ExpiresIn);
-                    return new AccessTokenRenewalResult(tokenRequest.AccessToken);
+                    _cache.Set(tokenKey, tokenResponse.AccessToken, tokenResponse.ExpiresIn);
+                    return new AccessTokenRenewalResult(tokenResponse.AccessToken);
                 }
 
-                return new AccessTokenRenewalResult(tokenRequest.Error, tokenRequest.ErrorDescription);
+                return new AccessTokenRenewalResult(tokenResponse.Error, tokenResponse.ErrorDescription);
             }
             finally
             {

@@ -50,7 +50,7 @@ public class LdapUserService
             }
 
             GroupMapping groupMapping = _config.GroupMappings[groupName];
-            string mGroup = groupMapping.GetGroupCode(groupName);
+            string groupCode = groupMapping.GetGroupCode(groupName);
 
             foreach (LdapEntities.AdUser user in groupUsers)
             {
@@ -71,7 +71,7 @@ public class LdapUserService
                 LdapEntities.AdMembership membership = new()
                 {
                     Department = department,
-                    Group = mGroup,
+                    Group = groupCode,
                 };
 
                 if (!u.AdMemberships!.Contains(membership))

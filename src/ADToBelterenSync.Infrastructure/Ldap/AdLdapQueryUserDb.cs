@@ -60,16 +60,14 @@ public class AdLdapQueryUserDb : ILdapUserDb
     {
         var filter = $"(&({_config.GroupObjectClass})(memberof={EscapeFilterValue(path)}))";
         using var directorySearcher = new DirectorySearcher(_directoryEntry, filter);
-        var subGroups = directorySearcher.SafeFindAll(ldapPageSize).Select(searchResult => searchResult.GetDirectoryEntry()).Select(directoryEntry => directoryEntry.ToAdGroup(_config));
-        return subGroups;
+        return directorySearcher.SafeFindAll(ldapPageSize).Select(searchResult => searchResult.GetDirectoryEntry()).Select(directoryEntry => directoryEntry.ToAdGroup(_config));
     }
 
     private List<AdUser> GetAdUsers(int ldapPageSize, string path)
     {
         string filter = $"(&({_config.UserObjectClass})(memberof={EscapeFilterValue(path)}))";
         using var directorySearcher = new DirectorySearcher(_directoryEntry, filter);
-        var users = directorySearcher.SafeFindAll(ldapPageSize).Select(searchResult => searchResult.GetDirectoryEntry()).Select(directoryEntry => directoryEntry.ToAdUser(_config)).ToList();
-        return users;
+        return directorySearcher.SafeFindAll(ldapPageSize).Select(searchResult => searchResult.GetDirectoryEntry()).Select(directoryEntry => directoryEntry.ToAdUser(_config)).ToList();
     }
 
     public bool TestConnection()

@@ -47,11 +47,9 @@ public class LdapPrincipalUserDb : ILdapUserDb
     {
         List<AdUser> users = new();
         PrincipalContext principalContext = new PrincipalContext(ContextType.Domain, _config.LdapDomain, _config.LdapUser, _config.LdapPassword);
-        PrincipalSearcher groupSearcher = new PrincipalSearcher();
         GroupPrincipal queryFilter = new GroupPrincipal(principalContext, groupName);
-        groupSearcher.QueryFilter = queryFilter;
 
-        using (PrincipalSearcher groupPrincipalSearcher = groupSearcher)
+        using (PrincipalSearcher groupPrincipalSearcher = new PrincipalSearcher { QueryFilter = queryFilter })
         {
             ((DirectorySearcher)groupPrincipalSearcher.GetUnderlyingSearcher()).PageSize = ldapPageSize;
             if (groupPrincipalSearcher.FindOne() is not GroupPrincipal principalGroup)

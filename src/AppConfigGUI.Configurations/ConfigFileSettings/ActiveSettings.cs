@@ -15,8 +15,7 @@ namespace AppConfigGUI.Configurations.ConfigFileSettings
         private static DynamicSettings ConfigureSettings(System.Configuration.Configuration configuration)
         {
             var companyCode = Configuration.GetConfiguration().GetSection("CompanyCode").Value;
-            var dynamicSettings = new DynamicSettingsFactory(configuration, companyCode).Create();
-            return dynamicSettings;
+            return new DynamicSettingsFactory(configuration, companyCode).Create();
         }
 
         public void Update(DynamicSettings settings)

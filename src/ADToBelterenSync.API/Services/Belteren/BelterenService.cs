@@ -28,7 +28,7 @@ namespace ADToBelterenSync.API.Services.Belteren
             {
                 var configuration = ADToBelterenSync.API.Config.Configuration.GetConfiguration();
                 var externalSource = configuration.GetValue<string>("ExternalSource")!;
-                var companyCode = ADToBelterenSync.API.Config.Configuration.GetConfiguration().GetSection("CompanyCode").Value!;
+                var companyCode = configuration.GetSection("CompanyCode").Value!;
                 var response = await _belterenClient
                     .GetGroups(externalSource, companyCode);
 
